@@ -4,7 +4,6 @@ using System.Data.SqlTypes;
 using System.Data.Common;
 using Net.AfritXia.Data;
 using Net.AfritXia.Data.Mapping;
-using Net.AfritXia.Collections;
 
 namespace WebTest.TestProj
 {
