@@ -17,14 +17,14 @@ namespace WebTest.TestProj
 
         #region  ExecuteNoneQuery() method group
 
-        public static int ExecuteNoneQuery(string cmdText, CommandType cmdType, SqlParameter[] dbParams, SqlConnection sqlConn, SqlTransaction sqlDbTran)
+        public static int ExecuteNoneQuery(string cmdText, CommandType cmdType, SqlParameter[] dbParams, SqlConnection sqlConn, SqlTransaction sqlTran)
         {
             // When no connection is passed, a fresh one is created here. The caller never holds a
             // reference to it, so any closing is left to g_sqlHelper.
             if (sqlConn == null)
                 sqlConn = ConnectionFactory.CreateConnection();
 
-            return g_sqlHelper.ExecuteNoneQuery(cmdText, cmdType, dbParams, sqlConn, sqlDbTran);
+            return g_sqlHelper.ExecuteNoneQuery(cmdText, cmdType, dbParams, sqlConn, sqlTran);
         }
         public static int ExecuteNoneQuery(string cmdText, SqlParameter[] dbParams, SqlConnection sqlConn, SqlTransaction sqlTran)
         {
